@@ -624,7 +624,7 @@ for (int i = 0; i < numberOfRectangles; i++)
 }
 
 // Calculate averages
-float averageWidth = (float)levelData.rectanglePositions.Average();
+float averageWidth = (float)levelData.rectangleWidths.Average();
 float averageHeight = (float)levelData.rectangleHeights.Average();
 
 // Logging

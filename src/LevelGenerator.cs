@@ -136,7 +136,7 @@ public class LevelGenerator : MonoBehaviour
     private float stepSizeValue = 1f;
        private void Start()
     {
-       
+        saveFilePath = Application.persistentDataPath + "/level.json";
     }
      private void PlaceBackground()
     {
@@ -409,9 +409,8 @@ public class LevelGenerator : MonoBehaviour
             {
                 Debug.LogError("No tiles found in the tilemap.");
            
-              // Regenerates with the fields, not the values last passed to GenerateLevel, because
-              // those fields are never assigned here; then it retries. This recursion has no depth
-              // limit if generation keeps producing no tiles.
+              // Regenerates with the values last passed to GenerateLevel, then retries. This
+              // recursion has no depth limit if generation keeps producing no tiles.
               GenerateLevel(minPrefabDistance, minRectangles, maxRectangles, targetAvgWidth, targetAvgHeight, numGoodPrefabs, numBadPrefabs, averageDistanceGood, averageDistanceBad, PathfindingObstacles,numberOfEnemies, MinX, MaxX, MinY, MaxY);
                 PlacePlayer();
             }
@@ -568,11 +567,14 @@ public class LevelGenerator : MonoBehaviour
     }
     
        /// <summary>
-       /// The parameters shadow the same-named fields; the fields keep their default values, which
-       /// is what PlacePlayer's retry passes.
+       /// The parameters are kept in the same-named fields, which PlacePlayer's retry and
+       /// GenerateLevelFromData read.
        /// </summary>
        public void GenerateLevel(float minPrefabDistance, int minRectangles, int maxRectangles, float targetAvgWidth, float targetAvgHeight, int numGoodPrefabs, int numBadPrefabs, float averageDistanceGood, float averageDistanceBad, int PathfindingObstacles, int numberOfEnemies, int MinX, int MaxX, int MinY, int MaxY)
     {
+        (this.minPrefabDistance, this.minRectangles, this.maxRectangles, this.targetAvgWidth, this.targetAvgHeight) = (minPrefabDistance, minRectangles, maxRectangles, targetAvgWidth, targetAvgHeight);
+        (this.numGoodPrefabs, this.numBadPrefabs, this.averageDistanceGood, this.averageDistanceBad, this.PathfindingObstacles) = (numGoodPrefabs, numBadPrefabs, averageDistanceGood, averageDistanceBad, PathfindingObstacles);
+        (this.numberOfEnemies, this.MinX, this.MaxX, this.MinY, this.MaxY) = (numberOfEnemies, MinX, MaxX, MinY, MaxY);
          // Must run before ClearLevel so the platform list only holds this level's platforms.
          instantiatedPlatforms.Clear();
         ClearLevel();
@@ -1442,8 +1444,6 @@ private void DestroyObjectsWithTag(string tag)
     
      public void LoadLevel()
     {
-        // saveFilePath is never assigned in this class, so this path is null unless set elsewhere,
-        // and File.Exists then returns false.
         if (File.Exists(saveFilePath))
         {
             string json = File.ReadAllText(saveFilePath);
@@ -1629,7 +1629,7 @@ private void DestroyObjectsWithTag(string tag)
      Pathfinder pathfinderRef = player.GetComponent<Pathfinder>();
     if (pathfinderRef != null)
     {
-        // Uses the field, which GenerateLevel never sets, not the saved obstacle count.
+        // Uses the obstacle count that GenerateLevel kept, not one from the saved data.
         pathfinderRef.TriggerPathfinding(PathfindingObstacles);
     }
     else

@@ -353,7 +353,7 @@ public class SimpleJump : MonoBehaviour
 
             if (dataRecorder != null)
             {
-                dataRecorder.NumAttempts=DeathCount;
+                dataRecorder.NumAttempts=totalAttempts.Last();
                 dataRecorder.OnEndTriggerReached();
             }
         
@@ -739,9 +739,7 @@ public class SimpleJump : MonoBehaviour
             
             if (dataRecorder != null)
             {
-                // NumAttempts is assigned after DeathCount was already set to 0, so the recorder
-                // receives 0 here.
-                dataRecorder.NumAttempts=DeathCount;
+                dataRecorder.NumAttempts=totalAttempts.Last();
                 dataRecorder.OnEndTriggerReached();
             }
         
