@@ -70,7 +70,7 @@ namespace UnityEngine
     public static class Application
     {
         private static readonly string executable = Environment.ProcessPath ?? "Player";
-        private static string persistent = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Path.GetFileNameWithoutExtension(executable));
+        private static string persistent = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), Path.GetFileNameWithoutExtension(executable));
         private static string data = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(executable)), Path.GetFileNameWithoutExtension(executable) + "_Data");
 
         // A folder of the user's; the host and the tests may point it elsewhere.
