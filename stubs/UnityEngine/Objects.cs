@@ -20,8 +20,6 @@ namespace UnityEngine
 
         public string name { get; set; } = "";
 
-        public int GetInstanceID() => id;
-
         // A destroyed object compares equal to null, as in Unity.
         public static bool operator ==(Object a, Object b)
         {
@@ -200,7 +198,6 @@ namespace UnityEngine
         }
 
         public Transform root => parentValue == null ? this : parentValue.root;
-        public int childCount => children.Count;
 
         public Vector3 lossyScale
         {
@@ -219,8 +216,6 @@ namespace UnityEngine
             newParent?.children.Add(this);
             position = world;
         }
-
-        public Transform GetChild(int index) => children[index];
 
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
     }
