@@ -52,8 +52,6 @@ namespace UnityEngine
             go.transform.root.gameObject.dontDestroy = true;
         }
 
-        public static GameObject Instantiate(GameObject original) => Engine.Clone(original);
-
         public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
         {
             return Engine.Clone(original, position);

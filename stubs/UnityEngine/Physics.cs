@@ -327,7 +327,7 @@ namespace UnityEngine
                     body.transform.position += (Vector3)(body.velocity * dt);
                 }
             }
-            SendTriggers(Colliders());
+            SendTriggers(colliders);
         }
 
         private static void Move(Rigidbody2D body, Vector2 delta, List<Collider2D> colliders)
