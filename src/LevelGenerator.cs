@@ -572,9 +572,21 @@ public class LevelGenerator : MonoBehaviour
        /// </summary>
        public void GenerateLevel(float minPrefabDistance, int minRectangles, int maxRectangles, float targetAvgWidth, float targetAvgHeight, int numGoodPrefabs, int numBadPrefabs, float averageDistanceGood, float averageDistanceBad, int PathfindingObstacles, int numberOfEnemies, int MinX, int MaxX, int MinY, int MaxY)
     {
-        (this.minPrefabDistance, this.minRectangles, this.maxRectangles, this.targetAvgWidth, this.targetAvgHeight) = (minPrefabDistance, minRectangles, maxRectangles, targetAvgWidth, targetAvgHeight);
-        (this.numGoodPrefabs, this.numBadPrefabs, this.averageDistanceGood, this.averageDistanceBad, this.PathfindingObstacles) = (numGoodPrefabs, numBadPrefabs, averageDistanceGood, averageDistanceBad, PathfindingObstacles);
-        (this.numberOfEnemies, this.MinX, this.MaxX, this.MinY, this.MaxY) = (numberOfEnemies, MinX, MaxX, MinY, MaxY);
+        this.minPrefabDistance = minPrefabDistance;
+        this.minRectangles = minRectangles;
+        this.maxRectangles = maxRectangles;
+        this.targetAvgWidth = targetAvgWidth;
+        this.targetAvgHeight = targetAvgHeight;
+        this.numGoodPrefabs = numGoodPrefabs;
+        this.numBadPrefabs = numBadPrefabs;
+        this.averageDistanceGood = averageDistanceGood;
+        this.averageDistanceBad = averageDistanceBad;
+        this.PathfindingObstacles = PathfindingObstacles;
+        this.numberOfEnemies = numberOfEnemies;
+        this.MinX = MinX;
+        this.MaxX = MaxX;
+        this.MinY = MinY;
+        this.MaxY = MaxY;
          // Must run before ClearLevel so the platform list only holds this level's platforms.
          instantiatedPlatforms.Clear();
         ClearLevel();
