@@ -564,6 +564,11 @@ public class SimpleJump : MonoBehaviour
     private void TriggerLevelCompletionActions()
     {
 
+            TransitionCollectedText.text = "Collectibles : " + CollectibleCount.ToString();
+            TransitionDeathText.text = "Deaths : " + DeathCount.ToString();
+            TransitionTimeText.text = "Time :  " + timeElapsed.ToString();
+            TransitionKillText.text = "Kills :  " + killCount.ToString();
+
             TimeCount = 0;
             CollectibleCount = 0;
             killCount = 0;
@@ -574,13 +579,6 @@ public class SimpleJump : MonoBehaviour
             CollectedText.text = "Fruits Collected: " + CollectibleCount.ToString();
             KillText.text = "Enemies Killed: " + killCount.ToString();
             DeathText.text = "Deaths: " + DeathCount.ToString();
-
-            // Counters are cleared before these lines, so the transition panel shows zeros on this
-            // path.
-            TransitionCollectedText.text = "Collectibles : " + CollectibleCount.ToString();
-            TransitionDeathText.text = "Deaths : " + DeathCount.ToString();
-            TransitionTimeText.text = "Time :  " + timeElapsed.ToString();
-            TransitionKillText.text = "Kills :  " + killCount.ToString();
 
             levelStartTime = Time.time;
             timeElapsed = 0f;

@@ -201,8 +201,11 @@ public class JobTests : GameTest
         Assert.Equal("Deaths: 0", Hud("Deaths"));
         Assert.NotEqual(before, Cells);
 
+        Die();
         Press(KeyCode.L);
         Assert.Equal("2", Hud("Level"));
+        Assert.Equal("Deaths : 1", Hud("TransitionDeath"));
+        Assert.Equal("Deaths: 0", Hud("Deaths"));
         Press(KeyCode.P);
         Assert.Equal("3", Hud("Level"));
         Assert.Equal("csv Not Found", Hud("Status"));
