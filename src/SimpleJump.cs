@@ -487,8 +487,9 @@ public class SimpleJump : MonoBehaviour
 
         // Jump Values
         bool isGrounded = IsGrounded();
-        // The jump count is reset on every frame the ground check succeeds, not only on landing.
-        if (isGrounded)
+        // The jump count is reset on the ground, but not while still rising from a jump, when the
+        // ground check can still succeed.
+        if (isGrounded && rb.velocity.y <= 0)
         {
             jumpCount = 0;
         }
@@ -606,8 +607,7 @@ public class SimpleJump : MonoBehaviour
 
             Difficulty+=1;
 
-            // Same bound widening as the end-trigger path, but this debug path raises Difficulty
-            // by one per level instead of two, so every multiple is reached in turn.
+            // Same bound widening and difficulty step as the end-trigger path.
             if (MinX2 <= 6 && MinX2 >= -12)
             {       
                 MinX2--;
@@ -800,8 +800,6 @@ public class SimpleJump : MonoBehaviour
                 else
                 {
                     // Gradually increase difficulty
-                    Difficulty+=1;
-
                     Difficulty+=1;
 
                     // Grows the bounds passed to GenerateLevel by one step per level, but only
@@ -1294,8 +1292,6 @@ public class SimpleJump : MonoBehaviour
         rb.bodyType = RigidbodyType2D.Static;
         DieAudio.Play();
 
-        // Only trap deaths add to DeathCount here; HandleDeath does not increase it, so falls and
-        // enemy deaths do not appear in the death history.
         DeathCount++;
 
         DeathText.text = "Deaths: " + DeathCount.ToString();
@@ -1321,6 +1317,8 @@ public class SimpleJump : MonoBehaviour
         animator.SetBool("die", true);
         rb.bodyType = RigidbodyType2D.Static;
         DieAudio.Play();
+        DeathCount++;
+        DeathText.text = "Deaths: " + DeathCount.ToString();
 
         // Wait for a specific duration before restarting the level
         yield return new WaitForSeconds(0.4f);

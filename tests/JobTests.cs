@@ -104,6 +104,7 @@ public class JobTests : GameTest
         Away();
         Touch(other.transform.position, 0);
         Assert.Equal(RigidbodyType2D.Static, Body.bodyType);
+        Assert.Equal("Deaths: 1", Hud("Deaths"));
         Engine.Run(30);
         Assert.Contains("Read file ", log.ToString());
         AssertNear(StartPoint(), Player.transform.position);
@@ -155,6 +156,7 @@ public class JobTests : GameTest
         Assert.Equal(RigidbodyType2D.Static, Body.bodyType);
         Engine.Run(30);
         Assert.Equal(new[] { "0" }, DataLines("EndTriggerReached"));
+        Assert.Equal("Deaths: 1", Hud("Deaths"));
         AssertNear(StartPoint(), Player.transform.position, 0.5f);
     }
 

@@ -45,6 +45,7 @@ public class RuleTests : GameTest
         Assert.Equal(0, Recorder.MinX);
         Finish();
         Assert.Equal(-1, Recorder.MinX);
+        Assert.Equal(3, Recorder.numGoodPrefabs);
         Assert.Equal("", Hud("Status"));
 
         Load("game", 2);
@@ -81,19 +82,15 @@ public class RuleTests : GameTest
     }
 
     [Fact]
-    public void TwoJumpsInTheAirThenNoMore()
+    public void OneJumpInTheAirThenNoMore()
     {
-        // The ground check still succeeds in the frame after the ground jump, so the air jumps
-        // count from there.
         Load("game", 60);
         Press(KeyCode.W);
         Engine.Run(10);
         Press(KeyCode.W);
         Engine.Run(5);
         Press(KeyCode.W);
-        Engine.Run(40);
-        Press(KeyCode.W);
-        Assert.True(Body.velocity.y < 0);
+        Assert.True(Body.velocity.y < 4.5f);
     }
 
     [Fact]
