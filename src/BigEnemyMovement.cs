@@ -101,11 +101,13 @@ public class BigEnemyMovement : MonoBehaviour
         {
             collisionCounter.IncrementCounter();
 
-            // Four contacts by the player, from any direction, set death; later contacts keep
-            // counting but Update already returns.
+            // Four contacts by the player, from any direction, set death and play the die animation
+            // before the frog is removed.
             if (collisionCounter.CollisionCount >= 4)
             {
                 death = true;
+                animator.SetBool("die", true);
+                StartCoroutine(DestroyAfterAnimation());
                 return;
             }
         }

@@ -105,6 +105,10 @@ public class EnemyMovement : MonoBehaviour
             FlipSprite();
         }
 
+        float step = moveSpeed * Time.deltaTime;
+        // MoveTowards never overshoots the target, so the enemy stops exactly on an end point.
+        transform.position = Vector3.MoveTowards(transform.position, movingToEnd ? endPosition : startPosition, step);
+
         // Mathf.Approximately tolerates float error, so tiny drift still counts as stationary.
         if (Mathf.Approximately(previousX, transform.position.x))
         {
@@ -122,10 +126,6 @@ public class EnemyMovement : MonoBehaviour
         {
             stationaryTime = 0f;
         }
-
-        float step = moveSpeed * Time.deltaTime;
-        // MoveTowards never overshoots the target, so the enemy stops exactly on an end point.
-        transform.position = Vector3.MoveTowards(transform.position, movingToEnd ? endPosition : startPosition, step);
     }
 
     void OnTriggerEnter2D(Collider2D collision)

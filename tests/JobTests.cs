@@ -297,6 +297,10 @@ public class JobTests : GameTest
         Engine.Step();
         Assert.InRange(enemy.transform.position.x, -10f, -9.9f);
         Assert.True(enemy.transform.localScale.x > 0);
+
+        movement.endPosition = new Vector3(10, 12, 0);
+        Engine.Run(200);
+        Assert.True(enemy.transform.position.x > 5, "still on its way after three seconds");
     }
 
     [Fact]
@@ -318,6 +322,9 @@ public class JobTests : GameTest
         Touch(frog.transform.position + new Vector3(0, 1.1f, 0));
         Assert.Equal(4, frog.GetComponent<EnemyCollisionCounter>().CollisionCount);
         Assert.True(big.death);
+        Assert.True(frog.GetComponent<Animator>().GetBool("die"));
+        Engine.Run(13);
+        Assert.True(frog == null);
     }
 
     [Fact]
