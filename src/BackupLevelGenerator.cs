@@ -624,8 +624,8 @@ for (int i = 0; i < numberOfRectangles; i++)
 }
 
 // Calculate averages
-float averageWidth = (float)levelData.rectangleWidths.Average();
-float averageHeight = (float)levelData.rectangleHeights.Average();
+float averageWidth = (float)levelData.rectangleWidths.Take(numberOfRectangles).Average();
+float averageHeight = (float)levelData.rectangleHeights.Take(numberOfRectangles).Average();
 
 // Logging
 Debug.Log("Sum of Heights: " + averageWidth);
@@ -693,10 +693,6 @@ for (int i = 0; i < numberOfEnemies; i++)
 StorePlatformPositions(ref levelData);
 
 
-// Save the level data
-    SaveLevel(levelData);
-    Debug.Log("SaveLevel method called");
-
 // Select a new random background that is different from the last one
 int selectedBackgroundIndex;
 do
@@ -706,6 +702,9 @@ do
 
 // Place the background and music
 PlaceBackground();
+// Save the level data, with this level's background
+    SaveLevel(levelData);
+    Debug.Log("SaveLevel method called");
    PlayThemeMusic();
     }
  /// <summary>

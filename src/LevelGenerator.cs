@@ -609,7 +609,7 @@ public class LevelGenerator : MonoBehaviour
        
         // numRectangles is drawn from [minRectangles, maxRectangles] inclusive, so the saved
         // rectangle arrays sized by maxRectangles can hold trailing zero slots when fewer are
-        // drawn; those zeros still count in the averages computed below.
+        // drawn.
         int numRectangles = UnityEngine.Random.Range(minRectangles, maxRectangles + 1);
         // Integer division; with levelWidth 20 and 3 rectangles this gives 6.
         int baseRectangleWidth = levelWidth / numRectangles;
@@ -716,12 +716,10 @@ public class LevelGenerator : MonoBehaviour
             currentX = rectX + randomWidth;
         }
 
-         // Averages run over all maxRectangles slots, including any unused zero entries, so with 3
-         // of 5 slots filled by widths 4, 6, 8 the result is 18 / 5 = 3.6 and not 6.
-         float averageWidth = (float)levelData.rectangleWidths.Average();
-        float averageHeight = (float)levelData.rectangleHeights.Average();
-        // The array length is maxRectangles, not the number of rectangles actually drawn.
-        int numberOfRectangles = levelData.rectanglePositions.Length;
+         // Averages run over the drawn rectangles only, not the unused slots of the arrays.
+         float averageWidth = (float)levelData.rectangleWidths.Take(numRectangles).Average();
+        float averageHeight = (float)levelData.rectangleHeights.Take(numRectangles).Average();
+        int numberOfRectangles = numRectangles;
 
         // Assign these values to the DataRecorder instance
         if (dataRecorder != null)
@@ -741,9 +739,7 @@ public class LevelGenerator : MonoBehaviour
 
         
         int rightX = MaxX;
-        // Mathf.Min over all slots includes unused zeros, so leftX can end up 0 + 7 = 7 even when
-        // every rectangle starts further right.
-        int leftX = Mathf.Min(levelData.rectanglePositions) + 7;
+        int leftX = Mathf.Min(levelData.rectanglePositions.Take(numRectangles).ToArray()) + 7;
         // The top Y of the leftmost column's highest tile; it is passed on but
         // PlacePrefabsAboveRectangles uses its own fixed 0..14 range for Y.
         int topY = (int)firstTileWorldPosition.y;
@@ -813,9 +809,6 @@ for (int i = 0; i < numberOfEnemies; i++)
          PlaceMovingPlatforms();
            // Must run after PlaceMovingPlatforms, because it reads instantiatedPlatforms.
            StorePlatformPositions(ref levelData);
-        // The file is written before PlaceBackground runs, so the saved backgroundIndex reflects
-        // the sprite left over from the previous level.
-        SaveLevel(levelData);
         int newBackgroundIndex;
         // This loop never ends if backgroundSprites has exactly one entry and
         // lastUsedBackgroundIndex is 0. The chosen index is not used afterwards.
@@ -825,6 +818,8 @@ for (int i = 0; i < numberOfEnemies; i++)
         } while (newBackgroundIndex == lastUsedBackgroundIndex);
 
         PlaceBackground();
+        // Written after PlaceBackground, so the saved backgroundIndex is this level's sprite.
+        SaveLevel(levelData);
         PlayThemeMusic();
 
         

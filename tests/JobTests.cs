@@ -417,8 +417,11 @@ public class JobTests : GameTest
         Assert.Single(File.ReadAllLines(Path.Combine(Application.persistentDataPath, "NumberOfRects.txt")));
         Assert.Single(File.ReadAllLines(Path.Combine(Application.persistentDataPath, "AverageHeight.txt")));
         var level = JsonUtility.FromJson<BackupLevelGenerator.LevelData>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "level_new.json")));
+        int drawn = int.Parse(File.ReadAllLines(Path.Combine(Application.persistentDataPath, "NumberOfRects.txt"))[0]);
         float averageWidth = float.Parse(File.ReadAllLines(Path.Combine(Application.persistentDataPath, "AverageWidth.txt"))[0]);
-        Assert.Equal((float)level.rectangleWidths.Average(), averageWidth, 3);
+        float averageHeight = float.Parse(File.ReadAllLines(Path.Combine(Application.persistentDataPath, "AverageHeight.txt"))[0]);
+        Assert.Equal((float)level.rectangleWidths.Take(drawn).Average(), averageWidth, 3);
+        Assert.Equal((float)level.rectangleHeights.Take(drawn).Average(), averageHeight, 3);
     }
 
     [Fact]
@@ -442,12 +445,15 @@ public class JobTests : GameTest
     public void Job25_DataRecorderAppendsEachAttempt()
     {
         Load("game", 30);
+        var level = JsonUtility.FromJson<LevelGenerator.LevelData>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "level_new.json")));
+        int[] drawn = level.rectangleWidths.Where(width => width > 0).ToArray();
         Die();
         Finish();
 
         Assert.Equal(new[] { "0", "1" }, DataLines("EndTriggerReached"));
         Assert.Equal(new[] { "1", "1" }, DataLines("NumAttempts"));
-        Assert.Equal(new[] { "5", "5" }, DataLines("RectNumber"));
+        Assert.Equal(new[] { drawn.Length.ToString(), drawn.Length.ToString() }, DataLines("RectNumber"));
+        Assert.Equal(drawn.Average(), float.Parse(DataLines("averageWidths")[0]), 3);
         Assert.Equal(2, DataLines("closestBadDistance").Length);
         Assert.Equal(20, Directory.GetFiles(Application.dataPath).Length);
     }

@@ -29,8 +29,8 @@ public class RuleTests : GameTest
         Assert.Equal(2, Recorder.numberOfEnemies);
         Assert.Equal(0, Recorder.MinX);
         Assert.Contains("Error parsing MinX2", log.ToString());
-        Assert.Equal(4, Recorder.RectNumber);
         Assert.Equal(1, Private<int>(Player.GetComponent<SimpleJump>(), "minRectangles"));
+        Assert.Equal(4, Private<int>(Player.GetComponent<SimpleJump>(), "maxRectangles"));
     }
 
     [Fact]
