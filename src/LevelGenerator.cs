@@ -113,21 +113,23 @@ public class LevelGenerator : MonoBehaviour
    private int lastUsedBackgroundIndex = -1;
     private string saveFilePath;
     private int minYValue;
-    private float minPrefabDistance;
-    private int minRectangles;
-    private int maxRectangles;
-    private float targetAvgWidth;
-    private float targetAvgHeight;
-    private int numGoodPrefabs;
-    private int numBadPrefabs;
-    private float averageDistanceGood;
-    private float averageDistanceBad;
+    // The first level's parameters until GenerateLevel keeps others, so that PlacePlayer can
+    // generate a level before any was.
+    private float minPrefabDistance = 1.5f;
+    private int minRectangles = 4;
+    private int maxRectangles = 5;
+    private float targetAvgWidth = 3.0f;
+    private float targetAvgHeight = 3.0f;
+    private int numGoodPrefabs = 3;
+    private int numBadPrefabs = 2;
+    private float averageDistanceGood = 0.5f;
+    private float averageDistanceBad = 3.5f;
     private int PathfindingObstacles;
-    private int numberOfEnemies;
+    private int numberOfEnemies = 1;
     private int MinX;
-    private int MaxX;
+    private int MaxX = 10;
     private int MinY;
-    private int MaxY;
+    private int MaxY = 6;
     private int maxYValue = 20;
     private float checkRadiusValue = 1f;
     private int maxOffsetValue = 5;
@@ -409,8 +411,9 @@ public class LevelGenerator : MonoBehaviour
             {
                 Debug.LogError("No tiles found in the tilemap.");
            
-              // Regenerates with the values last passed to GenerateLevel, then retries. This
-              // recursion has no depth limit if generation keeps producing no tiles.
+              // Regenerates with the values last passed to GenerateLevel (the first level's before
+              // any), then retries. This recursion has no depth limit if generation keeps producing
+              // no tiles.
               GenerateLevel(minPrefabDistance, minRectangles, maxRectangles, targetAvgWidth, targetAvgHeight, numGoodPrefabs, numBadPrefabs, averageDistanceGood, averageDistanceBad, PathfindingObstacles,numberOfEnemies, MinX, MaxX, MinY, MaxY);
                 PlacePlayer();
             }
@@ -456,17 +459,18 @@ public class LevelGenerator : MonoBehaviour
             Vector3 enemyWorldStartPosition;
             Vector3 enemyWorldEndPosition;
             int attempts = 0;
-            // The positions do not change between iterations, so the loop either passes on the
-            // first try or repeats the same check until attempts reaches 10.
+            // Each try takes a random start at least two cells short of the run's end, so that
+            // enemies on the same run do not stack; the end does not change, so an end inside tiles
+            // fails all 10 tries.
             do
             {
+                startPosition = eligibleGroup[UnityEngine.Random.Range(0, eligibleGroup.Count - 2)];
                 enemyWorldStartPosition = tilemap.CellToWorld(startPosition) + new Vector3(0, 3, 0); // Adjust the Y offset as needed
                 enemyWorldEndPosition = tilemap.CellToWorld(endPosition) + new Vector3(0, 3, 0); // Adjust the Y offset as needed
                 attempts++;
             } while ((IsNodeCollidingWithTilemap(enemyWorldStartPosition) || IsNodeCollidingWithTilemap(enemyWorldEndPosition)) && attempts < 10);
 
-            // When the loop ran 10 times, both points are still inside tiles and no enemy is
-            // spawned.
+            // When the loop ran 10 times no enemy is spawned, even if the tenth try was free.
             if (attempts < 10)
             {
                 // The exclusive upper bound gives 0 or 1, a 50 % chance of the big prefab.

@@ -26,6 +26,11 @@ public class JobTests : GameTest
         AssertNear(StartPoint(), Player.transform.position);
         Assert.True(GameObject.Find("TransitionPanel").activeSelf);
         Assert.Equal("Hello, world!", Hud("SpeechBubble"));
+
+        Generator.GenerateLevel(1.5f, 4, 5, 3, 3, 3, 2, 0.5f, 3.5f, 0, 4, 0, 10, 0, 6);
+        Engine.Step();
+        var starts = Tagged("Enemy").Concat(Tagged("NinaFrogBig")).Select(e => e.GetComponent<EnemyMovement>()?.startPosition.x);
+        Assert.True(starts.Distinct().Count() > 1, "enemies start apart");
     }
 
     [Fact]

@@ -118,6 +118,13 @@ public class RuleTests : GameTest
         Generator.PlacePlayer();
         Assert.NotEmpty(Cells);
         AssertNear(StartPoint(), Player.transform.position);
+
+        // A generator that has made no level yet makes the first level's.
+        LevelGenerator fresh = UnityEngine.Object.Instantiate(Generator.gameObject, Vector3.zero, Quaternion.identity).GetComponent<LevelGenerator>();
+        Tiles.ClearAllTiles();
+        fresh.PlacePlayer();
+        Assert.NotEmpty(Cells);
+        AssertNear(StartPoint(), Player.transform.position);
     }
 
     [Fact]
