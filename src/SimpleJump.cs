@@ -348,8 +348,7 @@ public class SimpleJump : MonoBehaviour
             TimeCount = Mathf.FloorToInt(timeElapsed);
             TimeText.text = "Time: " + TimeCount.ToString();
             LevelCount +=1;
-            // int.ToString never returns null, so the ?? fallback never applies.
-            LevelText.text = LevelCount.ToString() ?? "";
+            LevelText.text = LevelCount.ToString();
 
             if (dataRecorder != null)
             {
@@ -361,8 +360,6 @@ public class SimpleJump : MonoBehaviour
             {
                 lastTriggerTime = Time.time; // Update the lastTriggerTime
                 FinishAudio.Play(); // Play the audio
-                float currentTime = Time.time;
-                float timeDifference = currentTime - levelStartTime;
             }
 
             if (MapTheme != 8)
@@ -586,7 +583,7 @@ public class SimpleJump : MonoBehaviour
             TimeCount = Mathf.FloorToInt(timeElapsed);
             TimeText.text = "Time: " + TimeCount.ToString();
             LevelCount +=1;
-            LevelText.text = LevelCount.ToString() ?? "";
+            LevelText.text = LevelCount.ToString();
 
             if (dataRecorder != null)
             {
@@ -612,7 +609,7 @@ public class SimpleJump : MonoBehaviour
             {       
                 MinX2--;
             }
-            if (MinY2 >= -0)
+            if (MinY2 >= 0)
             {       
                 MinY2--;
             }
@@ -694,7 +691,7 @@ public class SimpleJump : MonoBehaviour
 
     private void OnTriggerEnter2D(Collider2D collision)
     {
-        if (collision.CompareTag("EndTrigger") == true)
+        if (collision.CompareTag("EndTrigger"))
         {
             // Each finished level stores the number of deaths it took, which is what the averaging
             // below measures.
@@ -733,7 +730,7 @@ public class SimpleJump : MonoBehaviour
             TimeCount = Mathf.FloorToInt(timeElapsed);
             TimeText.text = "Time: " + TimeCount.ToString();
             LevelCount +=1;
-            LevelText.text = LevelCount.ToString() ?? "";
+            LevelText.text = LevelCount.ToString();
             
             if (dataRecorder != null)
             {
@@ -747,8 +744,6 @@ public class SimpleJump : MonoBehaviour
             {
                 lastTriggerTime = Time.time; // Update the lastTriggerTime
                 FinishAudio.Play(); // Play the audio
-                float currentTime = Time.time;
-                float timeDifference = currentTime - levelStartTime;
             }
 
             // MapTheme cycles 0 through 8 and wraps back to 0, so SetTheme only ever receives one
@@ -809,9 +804,9 @@ public class SimpleJump : MonoBehaviour
                     {       
                         MinX2--;
                     }
-                     // The test on MinY2 has no lower limit, so MinY2 drops by one on every
-                     // rule-based step from 0 downward.
-                     if (MinY2 >= -0)
+                     // MinY2 drops by one on each rule-based step while it is 0 or more, so from
+                     // the start value it stops at -1.
+                     if (MinY2 >= 0)
                     {       
                         MinY2--;
                     }
@@ -906,7 +901,7 @@ public class SimpleJump : MonoBehaviour
 
     // This is a separate if, not part of the chain above, so an end trigger tagged as a trap would
     // run both branches.
-    if (collision.CompareTag("Trap") == true)
+    if (collision.CompareTag("Trap"))
     {
         StartCoroutine(HandleTrapCollision());
     }
