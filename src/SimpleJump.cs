@@ -1088,12 +1088,12 @@ public class SimpleJump : MonoBehaviour
                 // Picks a random row from index 5 up to the last line, so the first five lines are
                 // never used; the guard above requires more than six lines, leaving at least two
                 // candidate rows. Example: 10 lines gives rows 5 to 9.
-                int recentRow = new System.Random().Next(5, lines.Length);
+                int randomRow = new System.Random().Next(5, lines.Length);
                 // Columns are separated by semicolons. Columns 0 to 13 are read below, and a short
                 // row makes each missing column fail inside its own try, leaving that field at its
                 // previous value.
-                string[] values = lines[recentRow].Split(';');
-                UnityEngine.Debug.Log($"Parsing row {recentRow}, columns count: {values.Length}");
+                string[] values = lines[randomRow].Split(';');
+                UnityEngine.Debug.Log($"Parsing row {randomRow}, columns count: {values.Length}");
 
                 // Parsing minRectangles
                 try
@@ -1101,13 +1101,13 @@ public class SimpleJump : MonoBehaviour
                     // Column 2 is rounded to a whole count and widened by two on each side.
                     // Example: 4.6 rounds to 5, giving minRectangles 3 and maxRectangles 7; a
                     // value of 2 gives 1 and 4 because the minimum is held at 1.
-                    int avgvarsum = (int)Mathf.Round(float.Parse(values[2]));
-                    minRectangles = Mathf.Max(1, avgvarsum-2);
-                    maxRectangles = avgvarsum+2;
+                    int rectNumber = (int)Mathf.Round(float.Parse(values[2]));
+                    minRectangles = Mathf.Max(1, rectNumber-2);
+                    maxRectangles = rectNumber+2;
                 }
                 catch
                 {
-                    UnityEngine.Debug.LogError($"Error parsing minRectangles and maxRectangles in row {recentRow}");
+                    UnityEngine.Debug.LogError($"Error parsing minRectangles and maxRectangles in row {randomRow}");
                 }
 
                 // PARSING averageDistanceGood
@@ -1120,7 +1120,7 @@ public class SimpleJump : MonoBehaviour
                 }
                 catch
                 {
-                    UnityEngine.Debug.LogError($"Error parsing averageDistanceGood in row {recentRow}");
+                    UnityEngine.Debug.LogError($"Error parsing averageDistanceGood in row {randomRow}");
                 }
 
                 // Parsing averageDistanceBad
@@ -1130,7 +1130,7 @@ public class SimpleJump : MonoBehaviour
                 }
                 catch
                 {
-                    UnityEngine.Debug.LogError($"Error parsing averageDistanceBad in row {recentRow}");
+                    UnityEngine.Debug.LogError($"Error parsing averageDistanceBad in row {randomRow}");
                 }
 
                 // Parsing targetAvgWidth
@@ -1140,7 +1140,7 @@ public class SimpleJump : MonoBehaviour
                 }
                 catch
                 {
-                    UnityEngine.Debug.LogError($"Error parsing targetAvgWidth in row {recentRow}");
+                    UnityEngine.Debug.LogError($"Error parsing targetAvgWidth in row {randomRow}");
                 }
 
                 // Parsing targetAvgHeight
@@ -1150,7 +1150,7 @@ public class SimpleJump : MonoBehaviour
                 }
                 catch
                 {
-                    UnityEngine.Debug.LogError($"Error parsing targetAvgHeight in row {recentRow}");
+                    UnityEngine.Debug.LogError($"Error parsing targetAvgHeight in row {randomRow}");
                 }
 
                 // Parsing minPrefabDistance
@@ -1160,7 +1160,7 @@ public class SimpleJump : MonoBehaviour
                 }
                 catch
                 {
-                    UnityEngine.Debug.LogError($"Error parsing minPrefabDistance in row {recentRow}");
+                    UnityEngine.Debug.LogError($"Error parsing minPrefabDistance in row {randomRow}");
                 }
 
                 // Parsingl numGoodPrefabs; 
@@ -1173,7 +1173,7 @@ public class SimpleJump : MonoBehaviour
                 }
                 catch
                 {
-                    UnityEngine.Debug.LogError($"Error parsing numGoodPrefabs in row {recentRow}");
+                    UnityEngine.Debug.LogError($"Error parsing numGoodPrefabs in row {randomRow}");
                 }
 
                 // Parsingl numBadPrefabs; 
@@ -1183,7 +1183,7 @@ public class SimpleJump : MonoBehaviour
                 }
                 catch
                 {
-                    UnityEngine.Debug.LogError($"Error parsing numBadPrefabs in row {recentRow}");
+                    UnityEngine.Debug.LogError($"Error parsing numBadPrefabs in row {randomRow}");
                 }                
 
                 // Parsing PathfindingObstacles
@@ -1193,7 +1193,7 @@ public class SimpleJump : MonoBehaviour
                 }
                 catch
                 {
-                    UnityEngine.Debug.LogError($"Error parsing PathfindingObstacles in row {recentRow}");
+                    UnityEngine.Debug.LogError($"Error parsing PathfindingObstacles in row {randomRow}");
                 }   
 
                 // Parsing numberOfEnemies
@@ -1203,7 +1203,7 @@ public class SimpleJump : MonoBehaviour
                 }
                 catch
                 {
-                    UnityEngine.Debug.LogError($"Error parsing numberOfEnemies in row {recentRow}");
+                    UnityEngine.Debug.LogError($"Error parsing numberOfEnemies in row {randomRow}");
                 }
                 // Parsing MinX2
                 try
@@ -1212,7 +1212,7 @@ public class SimpleJump : MonoBehaviour
                 }
                 catch
                 {
-                    UnityEngine.Debug.LogError($"Error parsing MinX2 in row {recentRow}");
+                    UnityEngine.Debug.LogError($"Error parsing MinX2 in row {randomRow}");
                 }
                 // Parsing MaxX2
                 try
@@ -1221,7 +1221,7 @@ public class SimpleJump : MonoBehaviour
                 }
                 catch
                 {
-                    UnityEngine.Debug.LogError($"Error parsing MaxX2 in row {recentRow}");
+                    UnityEngine.Debug.LogError($"Error parsing MaxX2 in row {randomRow}");
                 }
                 // Parsing MinY2
                 try
@@ -1230,7 +1230,7 @@ public class SimpleJump : MonoBehaviour
                 }
                 catch
                 {
-                    UnityEngine.Debug.LogError($"Error parsing MinY2 in row {recentRow}");
+                    UnityEngine.Debug.LogError($"Error parsing MinY2 in row {randomRow}");
                 }
                 // Parsing MaxY2
                 try
@@ -1239,10 +1239,10 @@ public class SimpleJump : MonoBehaviour
                 }
                 catch
                 {
-                    UnityEngine.Debug.LogError($"Error parsing MaxY2 in row {recentRow}");
+                    UnityEngine.Debug.LogError($"Error parsing MaxY2 in row {randomRow}");
                 }
 
-                UnityEngine.Debug.Log("Read Parsed values successfully for row: " + recentRow.ToString());
+                UnityEngine.Debug.Log("Read Parsed values successfully for row: " + randomRow.ToString());
                 UnityEngine.Debug.Log("Read Average Widths: " + targetAvgWidth.ToString());
                 UnityEngine.Debug.Log("Read Average Heights: " + targetAvgHeight.ToString());
                 UnityEngine.Debug.Log("Read Min Rectangles: " + minRectangles.ToString());
