@@ -225,25 +225,25 @@ public class LevelGenerator : MonoBehaviour
     {
          // Gaps are horizontal runs of empty cells between two tiles on the same row, so a gap
          // spanning several tile rows appears once per row.
-         List<(Vector3Int, Vector3Int)> adjacentPlatforms = FindGapsBetweenTilemaps();
+         List<(Vector3Int, Vector3Int)> gaps = FindGapsBetweenTilemaps();
         HashSet<int> placedPlatforms = new HashSet<int>();
-        foreach (var platformPair in adjacentPlatforms)
+        foreach (var gap in gaps)
         {
-            if (IsAdjacentGap(platformPair.Item1, platformPair.Item2))
+            if (IsAdjacentGap(gap.Item1, gap.Item2))
             {
-                int middleX = (platformPair.Item1.x + platformPair.Item2.x) / 2;
+                int middleX = (gap.Item1.x + gap.Item2.x) / 2;
                 // Dedupes by middle x only, so the same horizontal gap found on several rows gets
                 // just one platform.
                 if (placedPlatforms.Contains(middleX))
                     continue;
                 
-                Vector3Int middlePosition = new Vector3Int(middleX, platformPair.Item1.y, 0);
+                Vector3Int middlePosition = new Vector3Int(middleX, gap.Item1.y, 0);
                 
-                Vector3 startWorldPosition = tilemap.CellToWorld(platformPair.Item1);
+                Vector3 startWorldPosition = tilemap.CellToWorld(gap.Item1);
                 // Each end is pulled 2 units inward, so the platform needs more than 4 units of
                 // clear travel and narrower gaps are skipped.
                 startWorldPosition.x += 2;
-                Vector3 endWorldPosition = tilemap.CellToWorld(platformPair.Item2);
+                Vector3 endWorldPosition = tilemap.CellToWorld(gap.Item2);
                 endWorldPosition.x -= 2;
 
                 if (Vector3.Distance(endWorldPosition, startWorldPosition) > 4f)
@@ -723,14 +723,13 @@ public class LevelGenerator : MonoBehaviour
          // Averages run over the drawn rectangles only, not the unused slots of the arrays.
          float averageWidth = (float)levelData.rectangleWidths.Take(numRectangles).Average();
         float averageHeight = (float)levelData.rectangleHeights.Take(numRectangles).Average();
-        int numberOfRectangles = numRectangles;
 
         // Assign these values to the DataRecorder instance
         if (dataRecorder != null)
         {
             dataRecorder.averageWidths = averageWidth;
             dataRecorder.averageHeights = averageHeight;
-            dataRecorder.RectNumber = numberOfRectangles;
+            dataRecorder.RectNumber = numRectangles;
         }
 
         
@@ -891,19 +890,19 @@ for (int i = 0; i < numberOfEnemies; i++)
 private void CreateSpikeLine()
 {
           // Top and bottom borders
-    float y1 = -1.7f;
-    float y2 = 2f;
+    float rowY = -1.7f;
+    float stepX = 2f;
     
     // 21 spikes per row, at x = -14, -12, ..., 26.
-    for (float x = -14f; x <= 26f; x += y2)
+    for (float x = -14f; x <= 26f; x += stepX)
     {
-        Instantiate(spikesPrefab, new Vector3(x, y1, 0), Quaternion.identity);
+        Instantiate(spikesPrefab, new Vector3(x, rowY, 0), Quaternion.identity);
     }
 
-    y1 = 17.6f;
-    for (float x = -14f; x <= 26f; x += y2)
+    rowY = 17.6f;
+    for (float x = -14f; x <= 26f; x += stepX)
     {
-        Instantiate(spikesPrefab, new Vector3(x, y1, 0), Quaternion.identity);
+        Instantiate(spikesPrefab, new Vector3(x, rowY, 0), Quaternion.identity);
     }
 
     // Vertical borders
