@@ -431,8 +431,8 @@ Vector3Int FindFirstTilePosition()
         Vector3 worldEnd = tilemap.CellToWorld(endTile) + new Vector3(0, 2, 0);
 
         // Randomly choose which prefab to instantiate
-        bool isLevel2 = UnityEngine.Random.Range(0, 2) == 0;
-        GameObject chosenEnemyPrefab = isLevel2 ? enemyPrefabbig : enemyPrefab;
+        bool useBigEnemyPrefab = UnityEngine.Random.Range(0, 2) == 0;
+        GameObject chosenEnemyPrefab = useBigEnemyPrefab ? enemyPrefabbig : enemyPrefab;
 
         // Instantiate the chosen enemy prefab at the world start position
         GameObject enemy = Instantiate(chosenEnemyPrefab, worldStart, Quaternion.identity);
@@ -445,7 +445,7 @@ Vector3Int FindFirstTilePosition()
             enemyMovement.endPosition = worldEnd;
         }
 
-         string enemyType = isLevel2 ? "Big" : "Regular";
+         string enemyType = useBigEnemyPrefab ? "Big" : "Regular";
 
         return (enemy, enemyType);
     }
